@@ -1,0 +1,56 @@
+using Avalonia.Controls;
+using Brirebex.App.Infrastructure;
+using Brirebex.App.Models;
+using System.CodeDom.Compiler;
+using System.Diagnostics.CodeAnalysis;
+
+namespace Brirebex.App;
+
+public partial class OverlayWindow : Window
+{
+    private readonly OverlaySettings _settings;
+
+    public OverlayWindow()
+        : this(new OverlaySettings())
+    {
+    }
+
+    public OverlayWindow(OverlaySettings settings)
+    {
+        _settings = settings;
+        InitializeComponent();
+        Opened += OnOpened;
+    }
+
+    public void ApplyBounds()
+    {
+        var size = Math.Max(160, _settings.Size);
+        Width = size;
+        Height = size;
+        var screen = Screens.Primary?.WorkingArea ?? new Avalonia.PixelRect(0, 0, 1920, 1080);
+        Position = new Avalonia.PixelPoint(
+            screen.X + screen.Width - (int)Math.Round(size) - (int)Math.Round(_settings.Right),
+            screen.Y + (int)Math.Round(_settings.Top));
+    }
+
+    private void OnOpened(object? sender, EventArgs e)
+    {
+        var handle = TryGetPlatformHandle()?.Handle;
+        if (handle is not null)
+        {
+            Win32.MakeOverlayClickThrough(handle.Value);
+        }
+
+        ApplyBounds();
+    }
+
+    [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.7.0")]
+    [ExcludeFromCodeCoverage]
+    public void InitializeComponent(bool loadXaml = true)
+    {
+        if (loadXaml)
+        {
+            global::Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(this);
+        }
+    }
+}
