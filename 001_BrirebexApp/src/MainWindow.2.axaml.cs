@@ -15,12 +15,6 @@ public partial class MainWindow : Window
 {
     private MainViewModel? _vm;
 
-    public MainWindow()
-    {
-        InitializeComponent();
-        DataContextChanged += OnDataContextChanged;
-    }
-
     private void InitializeComponent()
     {
         var mutedText = Brush.Parse("#93A4B3");
@@ -101,7 +95,7 @@ public partial class MainWindow : Window
                             [!ItemsControl.ItemsSourceProperty] = new Binding("LanguageOptions"),
                             [!SelectingItemsControl.SelectedItemProperty] = new Binding("SelectedLanguageOption"),
                             Margin = new Thickness(0, 4, 0, 20),
-                            ItemTemplate = new FuncDataTemplate<object>((_, _) => CreateLanguageOptionItem())
+                            ItemTemplate = LanguageOptionTemplate
                         },
                         new StackPanel
                         {
@@ -143,7 +137,7 @@ public partial class MainWindow : Window
                             Content = new ItemsControl
                             {
                                 [!ItemsControl.ItemsSourceProperty] = new Binding("EndpointHealthEntries"),
-                                ItemTemplate = new FuncDataTemplate<object>((_, _) => CreateEndpointHealthItem())
+                                ItemTemplate = CompactEntryTemplate
                             }
                         },
                         new Expander
@@ -367,7 +361,7 @@ public partial class MainWindow : Window
                                 Content = new ItemsControl
                                 {
                                     [!ItemsControl.ItemsSourceProperty] = new Binding("BattleLogEntries"),
-                                    ItemTemplate = new FuncDataTemplate<object>((_, _) => CreateBattleLogItem())
+                                    ItemTemplate = EntryTemplate
                                 }
                             }
                         }
@@ -437,6 +431,11 @@ public partial class MainWindow : Window
         if (_vm != null && e.PropertyName == nameof(MainViewModel.Ui))
         {
             Title = _vm.Ui.Title;
+        }
+
+        if (e.PropertyName == nameof(MainViewModel.IsOverlayEnabled))
+        {
+            UpdateOverlayVisibility();
         }
     }
 }

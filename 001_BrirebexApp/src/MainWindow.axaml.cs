@@ -17,6 +17,7 @@ public partial class MainWindow : Window
     public MainWindow()
     {
         InitializeComponent();
+        DataContextChanged += OnDataContextChanged;
 
         var settingsStore = new SettingsStore();
         var settings = settingsStore.Load();
@@ -24,7 +25,6 @@ public partial class MainWindow : Window
         var processProbe = new ProcessProbe();
         var mapService = new LiveMapService(warThunderClient, processProbe);
         _viewModel = new MainViewModel(mapService, settingsStore, settings);
-        _viewModel.PropertyChanged += OnViewModelPropertyChanged;
         _viewModel.Settings.Overlay.PropertyChanged += OnOverlaySettingsChanged;
         DataContext = _viewModel;
 
@@ -35,14 +35,6 @@ public partial class MainWindow : Window
     private void OnOpened(object? sender, EventArgs e)
     {
         _viewModel.StartCommand.Execute(null);
-    }
-
-    private void OnViewModelPropertyChanged(object? sender, PropertyChangedEventArgs e)
-    {
-        if (e.PropertyName == nameof(MainViewModel.IsOverlayEnabled))
-        {
-            UpdateOverlayVisibility();
-        }
     }
 
     private void OnOverlaySettingsChanged(object? sender, PropertyChangedEventArgs e)

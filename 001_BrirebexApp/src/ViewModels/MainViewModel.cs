@@ -137,9 +137,9 @@ public sealed class MainViewModel : ObservableObject, IDisposable
     /// <summary>
     /// The player's own aircraft counts as an ally.
     /// </summary>
-    private int AllyCount => Snapshot.Objects.Count(o => o.IsAircraft && (o.Kind is MapObjectKind.HumanAircraft or MapObjectKind.AiAircraft or MapObjectKind.Player));
+    private int AllyCount => Snapshot.Objects.Count(o => o.IsAircraft && (o.Kind is MapObjectKind.Squad or MapObjectKind.Ally or MapObjectKind.Player));
 
-    private int EnemyCount => Snapshot.Objects.Count(o => o.IsAircraft && o.Kind == MapObjectKind.EnemyAircraft);
+    private int EnemyCount => Snapshot.Objects.Count(o => o.IsAircraft && o.Kind == MapObjectKind.Enemy);
 
     private void Start() => _service.Start(Settings.PollIntervalMs);
 

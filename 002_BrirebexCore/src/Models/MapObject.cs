@@ -171,9 +171,8 @@ public sealed class MapObject
         }
 
         var value = color.Trim();
-        // Only "#RRGGBB" is read; short or alpha forms give Unknown. Non-hex digits throw
-        // FormatException.
-        if (value.StartsWith('#') && value.Length == 7)
+        // Only "#RRGGBB" is read; short or alpha forms and non-hex digits give Unknown.
+        if (value.StartsWith('#') && value.Length == 7 && value.Skip(1).All(char.IsAsciiHexDigit))
         {
             var r = Convert.ToInt32(value.Substring(1, 2), 16);
             var g = Convert.ToInt32(value.Substring(3, 2), 16);

@@ -59,10 +59,9 @@ public static class CaptureFixtureAnalyzer
         var mapImageBytes = ReadMapImageBytes(fullPath, warnings);
 
         var playerCount = objects.Count(o => o.IsPlayer);
-        // The allied count deliberately includes Enemy and Player kinds, so it is a superset of
-        // enemyCount. For example, 3 ally, 2 enemy and 1 player aircraft give allied=6 and
-        // enemy=2.
-        var alliedCount = objects.Count(o => o.IsAircraft && o.Kind is MapObjectKind.Ally or MapObjectKind.Enemy or MapObjectKind.Player);
+        // The allied count includes squad and the player's own aircraft, as the app counts allies.
+        // For example, 3 ally, 2 enemy and 1 player aircraft give allied=4 and enemy=2.
+        var alliedCount = objects.Count(o => o.IsAircraft && o.Kind is MapObjectKind.Ally or MapObjectKind.Squad or MapObjectKind.Player);
         var enemyCount = objects.Count(o => o.IsAircraft && o.Kind == MapObjectKind.Enemy);
         var objectiveCount = objects.Count(o => o.IsObjective);
         var unknownCount = objects.Count(o => o.Kind == MapObjectKind.Unknown);

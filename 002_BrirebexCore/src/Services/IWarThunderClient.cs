@@ -9,7 +9,7 @@ public interface IWarThunderClient
     Task<string> GetMapInfoAsync(CancellationToken cancellationToken);
     Task<string> GetObjectsAsync(CancellationToken cancellationToken);
     Task<byte[]> GetMapImageAsync(CancellationToken cancellationToken);
-    Task<string> TryGetStateAsync(CancellationToken cancellationToken);
-    Task<string> TryGetHudMessagesAsync(CancellationToken cancellationToken);
-    Task<string> TryGetGameChatAsync(CancellationToken cancellationToken);
+    Task<string?> TryGetStateAsync(CancellationToken cancellationToken);
+    Task<string?> TryGetHudMessagesAsync(CancellationToken cancellationToken);
+    Task<string?> TryGetGameChatAsync(CancellationToken cancellationToken);
 }

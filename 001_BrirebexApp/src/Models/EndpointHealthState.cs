@@ -1,0 +1,9 @@
+namespace Brirebex.App.Models;
+
+public enum EndpointHealthState
+{
+    Ok,
+    Warning,
+    Error,
+    NotChecked
+}
