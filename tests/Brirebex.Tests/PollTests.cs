@@ -48,8 +48,10 @@ public sealed class PollTests
         Assert.All(good.EndpointHealth, h => Assert.Equal(EndpointHealthState.Ok, h.State));
 
         feeds.Failing["map_obj.json"] = true;
+        feeds.TimingOut["map_info.json"] = true;
         feeds.Feeds.TryRemove("gamechat", out _);
         var failed = Next(snapshots, s => s.Status != "Connected");
+        Assert.Equal(EndpointHealthState.Error, failed.EndpointHealth[0].State);
         var objectsHealth = failed.EndpointHealth[1];
         Assert.Equal(("map_obj.json", EndpointHealthState.Error), (objectsHealth.Path, objectsHealth.State));
         Assert.Contains("500", objectsHealth.Detail);
@@ -58,6 +60,7 @@ public sealed class PollTests
         Assert.Same(good.MapImage, failed.MapImage);
 
         feeds.Failing.Clear();
+        feeds.TimingOut.Clear();
         var recovered = Next(snapshots, s => s.Status == "Connected");
         Assert.Equal(3, recovered.Objects.Count);
         Assert.Equal(EndpointHealthState.Warning, recovered.EndpointHealth[5].State);

@@ -73,7 +73,7 @@ public static class TestApp
 
 /// <summary>
 /// Answers the client's requests from the test's own feed bodies; a missing feed is a 404 and a
-/// failing one a 500.
+/// failing one a 500; one timing out throws as HttpClient's timeout does.
 /// </summary>
 public sealed class FeedHandler : HttpMessageHandler
 {
@@ -94,12 +94,19 @@ public sealed class FeedHandler : HttpMessageHandler
 
     public ConcurrentDictionary<string, bool> Failing { get; } = new();
 
+    public ConcurrentDictionary<string, bool> TimingOut { get; } = new();
+
     public static LiveMapService CreateService(FeedHandler feeds) =>
         new(new WarThunderClient(new HttpClient(feeds)), new ProcessProbe());
 
     protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)
     {
         var path = request.RequestUri!.AbsolutePath.TrimStart('/');
+        if (TimingOut.ContainsKey(path))
+        {
+            throw new TaskCanceledException("timed out");
+        }
+
         var response = Failing.ContainsKey(path)
             ? new HttpResponseMessage(HttpStatusCode.InternalServerError)
             : path == "map.img"
