@@ -15,6 +15,8 @@ public sealed class ParserTests
         Assert.Equal(MapObjectKind.Player, One("""{"icon":"player","team":"enemy squad"}""").Kind);
         Assert.Equal(MapObjectKind.Squad, One("""{"name":"squad","team":"enemy"}""").Kind);
         Assert.Equal(MapObjectKind.Enemy, One("""{"team":"enemy ally"}""").Kind);
+        Assert.Equal(MapObjectKind.Unknown, One("""{"name":"Town","type":"structure"}""").Kind);
+        Assert.Equal(MapObjectKind.Player, One("""{"name":"Own plane","team":"enemy"}""").Kind);
         Assert.Equal(MapObjectKind.Ally, One("""{"type":"defending_point","color":"#ff0000"}""").Kind);
         Assert.Equal(MapObjectKind.Objective, One("""{"type":"capture_zone"}""").Kind);
         Assert.Equal(MapObjectKind.Enemy, One("""{"type":"tank","color":" #E02020 "}""").Kind);

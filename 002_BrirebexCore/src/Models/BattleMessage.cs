@@ -140,9 +140,9 @@ public sealed record BattleMessage(string Text, bool? Enemy)
         while (true)
         {
             var start = value.IndexOf('<', StringComparison.Ordinal);
-            var end = value.IndexOf('>', StringComparison.Ordinal);
-            // Stops when no '<' remains or the first '>' comes before it, so "a > b" survives
-            // untouched.
+            var end = start < 0 ? -1 : value.IndexOf('>', start);
+            // Stops when no '<' remains or no '>' follows it, so "a > b" survives untouched and
+            // "a > b <i>c</i>" becomes "a > b c".
             if (start < 0 || end <= start)
             {
                 break;

@@ -70,12 +70,12 @@ public sealed class MapObject
         // an array there yields no heading.
         var heading = NormalizeHeading(ReadNumber(element, "angle", "rotation", "dir", "heading"));
 
-        // All text fields are joined and lower-cased, so a match in any of them counts, e.g. "own"
-        // also matches inside "down".
+        // All text fields are joined and lower-cased, so a match in any of them counts; "own" and
+        // "air" count only as whole words, so "town", "airfield" and "repair" do not match.
         var classifier = $"{name} {type} {icon} {team}".ToLowerInvariant();
         var kind = Classify(classifier, color);
         var isPlayer = kind == MapObjectKind.Player;
-        var isAircraft = classifier.Contains("air", StringComparison.Ordinal)
+        var isAircraft = IsWord(classifier, "air") || classifier.Contains("aircraft", StringComparison.Ordinal)
             || classifier.Contains("plane", StringComparison.Ordinal)
             || classifier.Contains("fighter", StringComparison.Ordinal)
             || classifier.Contains("bomber", StringComparison.Ordinal)
@@ -123,7 +123,7 @@ public sealed class MapObject
     {
         // Order matters: player beats squad, squad beats enemy, and so on; the first match wins.
         if (classifier.Contains("player", StringComparison.Ordinal)
-            || classifier.Contains("own", StringComparison.Ordinal)
+            || IsWord(classifier, "own")
             || classifier.Contains("self", StringComparison.Ordinal))
         {
             return MapObjectKind.Player;
@@ -206,6 +206,9 @@ public sealed class MapObject
         // Bright yellow-orange also counts as player, e.g. #FFC040 (255,192,64).
         return r > 185 && g > 145 && b < 130 ? MapObjectKind.Player : MapObjectKind.Unknown;
     }
+
+    private static bool IsWord(string classifier, string word) =>
+        System.Text.RegularExpressions.Regex.IsMatch(classifier, $"(?<![a-z]){word}(?![a-z])");
 
     private static double? NormalizeHeading(double? heading)
     {
