@@ -279,9 +279,15 @@ public sealed class MainViewModel : ObservableObject, IDisposable
     {
         // Setting Snapshot raises bound notifications and edits collections, so it is posted to
         // the UI thread whatever thread raised the event.
+        // The map image it replaces is released here, once no canvas draws it any more.
         Avalonia.Threading.Dispatcher.UIThread.Post(() =>
         {
+            var previousImage = Snapshot.MapImage;
             Snapshot = snapshot;
+            if (previousImage != snapshot.MapImage)
+            {
+                previousImage?.Dispose();
+            }
         });
     }
 
