@@ -1,8 +1,6 @@
 using Avalonia.Controls;
 using Brirebex.App.Infrastructure;
 using Brirebex.App.Models;
-using System.CodeDom.Compiler;
-using System.Diagnostics.CodeAnalysis;
 
 namespace Brirebex.App;
 
@@ -42,15 +40,5 @@ public partial class OverlayWindow : Window
         }
 
         ApplyBounds();
-    }
-
-    [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "11.3.7.0")]
-    [ExcludeFromCodeCoverage]
-    public void InitializeComponent(bool loadXaml = true)
-    {
-        if (loadXaml)
-        {
-            global::Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(this);
-        }
     }
 }
