@@ -54,10 +54,9 @@ public sealed class OverlayCanvas : MapCanvas
             }
         }
 
-        var full = new Rect(0, 0, bounds.Width, bounds.Height);
         foreach (var obj in Snapshot.Objects)
         {
-            var point = ProjectPointRaw(obj, Snapshot, full);
+            var point = ProjectPointRaw(obj, Snapshot, bounds);
             if (!point.HasValue)
             {
                 continue;
@@ -147,23 +146,23 @@ public sealed class OverlayCanvas : MapCanvas
 
             // Labels stack from 13 px above the arrow, and each shown line moves down by its font
             // size plus 2.
-            var countY = point.Y - 13;
+            var labelY = point.Y - 13;
             if (OverlaySettings.SpotShowDistance)
             {
-                DrawOutlinedText(context, $"{distance:0.0} km", new Point(point.X + 14, countY), OverlaySettings.DistanceFontSize, ParseColor(OverlaySettings.DistanceTextColor, Color.FromRgb(0xFF, 0x1E, 0x1E)), OverlaySettings.DistanceOutlineWidth, OverlaySettings.SpotFontOpacity);
-                countY += OverlaySettings.DistanceFontSize + 2;
+                DrawOutlinedText(context, $"{distance:0.0} km", new Point(point.X + 14, labelY), OverlaySettings.DistanceFontSize, ParseColor(OverlaySettings.DistanceTextColor, Color.FromRgb(0xFF, 0x1E, 0x1E)), OverlaySettings.DistanceOutlineWidth, OverlaySettings.SpotFontOpacity);
+                labelY += OverlaySettings.DistanceFontSize + 2;
             }
 
             if (OverlaySettings.SpotShowMach && target.Mach.HasValue)
             {
-                DrawOutlinedText(context, $"M {target.Mach.Value:0.0}", new Point(point.X + 14, countY), OverlaySettings.MachFontSize, ParseColor(OverlaySettings.MachTextColor, Color.FromRgb(0x57, 0xC7, 0xF2)), OverlaySettings.MachOutlineWidth, OverlaySettings.SpotFontOpacity);
-                countY += OverlaySettings.MachFontSize + 2;
+                DrawOutlinedText(context, $"M {target.Mach.Value:0.0}", new Point(point.X + 14, labelY), OverlaySettings.MachFontSize, ParseColor(OverlaySettings.MachTextColor, Color.FromRgb(0x57, 0xC7, 0xF2)), OverlaySettings.MachOutlineWidth, OverlaySettings.SpotFontOpacity);
+                labelY += OverlaySettings.MachFontSize + 2;
             }
 
             if (OverlaySettings.SpotShowRelativeSpeed && target.ClosureSpeed.HasValue)
             {
                 // The "+0;-0;0" format always shows a sign, except for zero.
-                DrawOutlinedText(context, $"{target.ClosureSpeed.Value:+0;-0;0} m/s", new Point(point.X + 14, countY), OverlaySettings.RelativeFontSize, ParseColor(OverlaySettings.RelativeTextColor, Color.FromRgb(0x19, 0xF2, 0x4F)), OverlaySettings.RelativeOutlineWidth, OverlaySettings.SpotFontOpacity);
+                DrawOutlinedText(context, $"{target.ClosureSpeed.Value:+0;-0;0} m/s", new Point(point.X + 14, labelY), OverlaySettings.RelativeFontSize, ParseColor(OverlaySettings.RelativeTextColor, Color.FromRgb(0x19, 0xF2, 0x4F)), OverlaySettings.RelativeOutlineWidth, OverlaySettings.SpotFontOpacity);
             }
         }
     }

@@ -82,15 +82,15 @@ public sealed class FlightState
     private double? CalculateMach()
     {
         // Falls back to IAS or "M, km/h" when TAS is absent, so the result may not be a true Mach.
-        var tasKmh = TrueAirspeedKmh ?? IndicatedAirspeedKmh ?? GetNumber("M, km/h");
-        if (tasKmh is null || tasKmh.Value <= 0)
+        var speedKmh = TrueAirspeedKmh ?? IndicatedAirspeedKmh ?? GetNumber("M, km/h");
+        if (speedKmh is null || speedKmh.Value <= 0)
         {
             return null;
         }
 
         // Uses a fixed 343 m/s sound speed with no altitude correction: 1235 km/h -> 343.06 m/s ->
         // about 1.0; result held to 0..5.
-        return Math.Clamp((tasKmh.Value / 3.6) / 343.0, 0.0, 5.0);
+        return Math.Clamp((speedKmh.Value / 3.6) / 343.0, 0.0, 5.0);
     }
 
     private double? CalculateClimbAngle()

@@ -156,11 +156,7 @@ public sealed class MapObject
         }
 
         // Color is consulted only when no text keyword matched.
-        return ClassifyColor(color) switch
-        {
-            MapObjectKind kind when kind != MapObjectKind.Unknown => kind,
-            _ => MapObjectKind.Unknown,
-        };
+        return ClassifyColor(color);
     }
 
     private static MapObjectKind ClassifyColor(string? color)
